@@ -74,6 +74,7 @@ namespace ptanalyzer
                         gptn_size[i] = (gptn_end[i] - gptn_start[i] + 1);
                         // The name starts at entry byte 56 and is UTF-16LE. Only the low byte of
                         // each of up to 36 characters is kept, and the first zero byte ends it.
+                        gpt_name_hex[i] = "";
                         for (int k = 0; k < 36; k++)
                         {
                             string name2 = s.Substring(112 + 4 * k + 256 * (i - 1), 2);
@@ -127,6 +128,7 @@ namespace ptanalyzer
                         gpt_end[i] = s.Substring(94 + 256 * (i - 1), 2) + s.Substring(92 + 256 * (i - 1), 2) + s.Substring(90 + 256 * (i - 1), 2) + s.Substring(88 + 256 * (i - 1), 2) + s.Substring(86 + 256 * (i - 1), 2) + s.Substring(84 + 256 * (i - 1), 2) + s.Substring(82 + 256 * (i - 1), 2) + s.Substring(80 + 256 * (i - 1), 2);
                         gptn_end[i] = (int)(Convert.ToInt64(gpt_end[i], 16));
                         gptn_size[i] = (gptn_end[i] - gptn_start[i] + 1);
+                        gpt_name_hex[i] = "";
                         for (int k = 0; k < 36; k++)
                         {
                             string name2 = s.Substring(112 + 4 * k + 256 * (i - 1), 2);
