@@ -25,7 +25,7 @@ namespace ptanalyzer
                 string[] gpt_start = new string[129]; int[] gptn_start = new int[129];
                 string[] gpt_end = new string[129]; int[] gptn_end = new int[129];
                 string[] gpt_name_hex = new string[129]; string[] gptn_name = new string[129]; int[] gptn_size = new int[129];
-                using (FileStream p = new FileStream(args[0], FileMode.Open))
+                using (FileStream p = new FileStream(args[0], FileMode.Open, FileAccess.Read))
                 {
                     byte[] bytes = new byte[p.Length];
                     p.Read(bytes, 0, bytes.Length);
@@ -95,7 +95,7 @@ namespace ptanalyzer
                 string[] gpt_start = new string[129]; int[] gptn_start = new int[129];
                 string[] gpt_end = new string[129]; int[] gptn_end = new int[129];
                 string[] gpt_name_hex = new string[129]; string[] gptn_name = new string[129]; int[] gptn_size = new int[129];
-                using (FileStream p = new FileStream(args[0], FileMode.Open))
+                using (FileStream p = new FileStream(args[0], FileMode.Open, FileAccess.Read))
                 {
                     byte[] bytes = new byte[p.Length];
                     p.Read(bytes, 0, bytes.Length);
