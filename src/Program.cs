@@ -25,15 +25,15 @@ namespace ptanalyzer
                 string[] gpt_start = new string[129]; int[] gptn_start = new int[129];
                 string[] gpt_end = new string[129]; int[] gptn_end = new int[129];
                 string[] gpt_name_hex = new string[129]; string[] gptn_name = new string[129]; int[] gptn_size = new int[129];
-                using (FileStream p = new FileStream(args[0], FileMode.Open, FileAccess.Read))
+                using (FileStream stream = new FileStream(args[0], FileMode.Open, FileAccess.Read))
                 {
-                    byte[] bytes = new byte[p.Length];
-                    p.Read(bytes, 0, bytes.Length);
-                    foreach (byte byte2 in bytes)
+                    byte[] bytes = new byte[stream.Length];
+                    stream.Read(bytes, 0, bytes.Length);
+                    foreach (byte b in bytes)
                     {
                         // Each byte becomes two hex characters, so every character offset below is
                         // twice the byte offset.
-                        data += byte2.ToString("X2");
+                        data += b.ToString("X2");
                     }
                     // 16384 hex characters are 8192 bytes, two 4096-byte sectors, so the entry
                     // array is read from the third sector onward.
@@ -77,9 +77,9 @@ namespace ptanalyzer
                         gpt_name_hex[i] = "";
                         for (int k = 0; k < 36; k++)
                         {
-                            string name2 = s.Substring(112 + 4 * k + 256 * (i - 1), 2);
-                            if (name2 == "00") { break; }
-                            gpt_name_hex[i] += name2;
+                            string char_hex = s.Substring(112 + 4 * k + 256 * (i - 1), 2);
+                            if (char_hex == "00") { break; }
+                            gpt_name_hex[i] += char_hex;
                         }
                         // Characters outside ASCII are lost because only the low bytes are kept.
                         gptn_name[i] = System.Text.Encoding.ASCII.GetString(HexToBytes(gpt_name_hex[i]));
@@ -95,13 +95,13 @@ namespace ptanalyzer
                 string[] gpt_start = new string[129]; int[] gptn_start = new int[129];
                 string[] gpt_end = new string[129]; int[] gptn_end = new int[129];
                 string[] gpt_name_hex = new string[129]; string[] gptn_name = new string[129]; int[] gptn_size = new int[129];
-                using (FileStream p = new FileStream(args[0], FileMode.Open, FileAccess.Read))
+                using (FileStream stream = new FileStream(args[0], FileMode.Open, FileAccess.Read))
                 {
-                    byte[] bytes = new byte[p.Length];
-                    p.Read(bytes, 0, bytes.Length);
-                    foreach (byte byte2 in bytes)
+                    byte[] bytes = new byte[stream.Length];
+                    stream.Read(bytes, 0, bytes.Length);
+                    foreach (byte b in bytes)
                     {
-                        data += byte2.ToString("X2");
+                        data += b.ToString("X2");
                     }
                     // 2048 hex characters are 1024 bytes, two 512-byte sectors, so eMMC entries
                     // start at the third 512-byte sector. The parsing below matches the UFS
@@ -131,9 +131,9 @@ namespace ptanalyzer
                         gpt_name_hex[i] = "";
                         for (int k = 0; k < 36; k++)
                         {
-                            string name2 = s.Substring(112 + 4 * k + 256 * (i - 1), 2);
-                            if (name2 == "00") { break; }
-                            gpt_name_hex[i] += name2;
+                            string char_hex = s.Substring(112 + 4 * k + 256 * (i - 1), 2);
+                            if (char_hex == "00") { break; }
+                            gpt_name_hex[i] += char_hex;
                         }
                         gptn_name[i] = System.Text.Encoding.ASCII.GetString(HexToBytes(gpt_name_hex[i]));
                         Console.WriteLine("[" + i.ToString() + "] " + gptn_name[i] + " " + gptn_start[i].ToString() + " " + gptn_end[i].ToString() + " " + gptn_size[i].ToString());
